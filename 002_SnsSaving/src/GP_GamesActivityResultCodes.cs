@@ -1,0 +1,17 @@
+/// <summary>
+/// OK is -1 and canceled is 0, as in AdroidActivityResultCodes. Game-service failures start at
+/// 10001.
+/// </summary>
+public enum GP_GamesActivityResultCodes : int { 
+	RESULT_OK = -1,    // User successfully completed a flow (eg. sign in, achievements)
+	RESULT_CANCELED = 0,   // User canceled (eg. canceled sign in, resolving connection error)
+	RESULT_FIRST_USER = 1,
+	RESULT_RECONNECT_REQUIRED = 10001,
+	RESULT_SIGN_IN_FAILED = 10002,
+	RESULT_LICENSE_FAILED = 10003,
+	RESULT_APP_MISCONFIGURED = 10004,
+	RESULT_LEFT_ROOM = 10005,
+	RESULT_NETWORK_FAILURE = 10006,
+	RESULT_SEND_REQUEST_FAILED = 10007,
+	RESULT_INVALID_ROOM = 10008
+}
