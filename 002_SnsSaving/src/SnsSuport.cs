@@ -148,9 +148,9 @@ public class SnsSuport
             //メンテナンス中なので
             maintenanceStartTime = wkInfo.StartDate;
             maintenanceEndTime = wkInfo.EndDate;
-            // Ends with FinishFlag false and a Maintenance exception carrying the server's
+            // Ends with FinishFlag false and a MaintenanceException carrying the server's
             // message. Later entries are not examined.
-            exception = new SnsException(SnsException.Status.Maintenance, wkInfo.Message);
+            exception = new SnsException(SnsException.Status.MaintenanceException, wkInfo.Message);
             yield break;
         }
         FinishFlag = true;

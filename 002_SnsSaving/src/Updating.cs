@@ -90,9 +90,9 @@ public class Updating : MonoBehaviour
 
 		if ( GlobalScript.Instance.snsSuport.FinishFlag == false )
 		{
-			// スナップショットが取れない場合のみメンテナンスをチェックする
+			// メンテナンス中の場合のみメンテナンス期間を表示する
 			SnsUtilities.SnsException exception = GlobalScript.Instance.snsSuport.exception as SnsUtilities.SnsException;
-			if ( exception != null && exception.status == SnsUtilities.SnsException.Status.SnapShot )
+			if ( exception != null && exception.status == SnsUtilities.SnsException.Status.MaintenanceException )
 			{
 				string tempMessage = GlobalScript.Instance.GetMessage("CNS Server Maintenance Now");
 				tempMessage = string.Format( tempMessage, GlobalScript.Instance.snsSuport.maintenanceStartTime.ToLocalTime().ToString( "g" ), GlobalScript.Instance.snsSuport.maintenanceEndTime.ToLocalTime().ToString( "g" ) );

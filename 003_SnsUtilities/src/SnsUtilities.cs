@@ -28,6 +28,7 @@ namespace SnsUtilities {
 			MaintenanceException,
 			InitializeException,
 			ConflictException,
+			StartError,
 		}
 		public Status status = Status.Nothing;
 

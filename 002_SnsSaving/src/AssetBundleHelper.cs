@@ -1,0 +1,6 @@
+/// <summary>
+/// Held by SnsSuport; nothing in the game calls it yet.
+/// </summary>
+public class AssetBundleHelper
+{
+}
