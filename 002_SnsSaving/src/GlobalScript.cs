@@ -34,7 +34,7 @@ public class GlobalScript
         }
     }
 
-    public readonly SnsSuport snsSuport;
+    public SnsSuport snsSuport;
     public readonly SceneFlow sceneFlow = new SceneFlow();
     public PersonalInfo personalInfo = new PersonalInfo();
     public MatchInfo matchInfo = new MatchInfo();

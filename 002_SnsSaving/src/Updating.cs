@@ -199,6 +199,76 @@ public class Updating : MonoBehaviour
 	/// <returns></returns>
 	private IEnumerator FileDownloder()
 	{
+		this.messageText.text = GlobalScript.Instance.GetMessage("CNS Requesting Game Data");
+		yield return null;
+
+		// サーバーのgamedataと同じ内容にする(最新のファイルは飛ばし、サーバーに無いファイルは消す)
+		UpdaterUtilities updater = new UpdaterUtilities( SnsSuport.GetGamedataPath(), GlobalScript.Instance.snsSuport.ServerIndex, true );
+		bool success = updater.DownloadFileListInfoStart();
+		while ( updater.IsRunning )
+		{
+			yield return null;
+		}
+		success = success && updater.IsSuccess && updater.GetLocalFileListInfoStart();
+		while ( updater.IsRunning )
+		{
+			yield return null;
+		}
+		success = success && updater.IsSuccess;
+		if ( success )
+		{
+			UpdaterUtilities.FileListInfo[] files = updater.CurrentFileListInfo;
+			this.singleSlider.gameObject.SetActive( true );
+			this.totalSlider.gameObject.SetActive( true );
+			for ( int i = 0; success && i < files.Length; i++ )
+			{
+				this.totalSlider.value = ( float )i / files.Length;
+				this.singleSlider.value = 0.0f;
+				success = updater.AlreadyLocalFileStart( files[ i ] );
+				while ( updater.IsRunning )
+				{
+					yield return null;
+				}
+				if ( !success || updater.IsFailed || updater.ResultFlag )
+				{
+					success = success && updater.IsSuccess;
+					continue;
+				}
+				success = updater.DownloadFileStart( files[ i ] );
+				while ( updater.IsRunning )
+				{
+					// 0-1:受信 2:MD5確認 3:保存
+					this.singleSlider.value = updater.ProgressValue / 3.0f;
+					yield return null;
+				}
+				success = success && updater.IsSuccess;
+			}
+			this.totalSlider.value = 1.0f;
+			success = success && updater.DeleteUnnecessityLocalFileStart();
+			while ( updater.IsRunning )
+			{
+				yield return null;
+			}
+			success = success && updater.IsSuccess;
+		}
+		this.singleSlider.gameObject.SetActive( false );
+		this.totalSlider.gameObject.SetActive( false );
+
+		if ( success == false )
+		{
+			string tempMessage = GlobalScript.Instance.GetMessage("CNS Failed Game Data");
+			GlobalScript.Instance.globalMessageUI.First();
+
+			yield return StartCoroutine( GlobalScript.Instance.globalMessageUI.MessageAndTouch( tempMessage ) );
+
+			GlobalScript.Instance.globalMessageUI.Off();
+			this.messageText.text = GlobalScript.Instance.GetMessage("CNS To Reconnecting");
+			yield return new WaitForSeconds( 5.0f );
+			this.StartCoroutine("FileDownloder");
+			yield break;
+		}
+
+		this.messageText.text = string.Empty;
 		yield return null;
 
 		GlobalScript.Instance.IsServerAccess = false;

@@ -230,16 +230,15 @@ namespace UnityEngine
 		internal static readonly List<Action> pending = new List<Action>();
 		private static bool endOfFrame;
 
-		internal static IEnumerable<GameObject> AllObjects()
+		/// <summary>Every object in the scene graph, active or not.</summary>
+		public static IEnumerable<GameObject> AllObjects()
 		{
-			var stack = new Stack<GameObject>(roots.ToList());
-			while (stack.Count > 0)
-			{
-				var go = stack.Pop();
-				if (!go) continue;
-				yield return go;
-				foreach (var child in go.transform.children) stack.Push(child.gameObject);
-			}
+			return roots.ToList().SelectMany(Tree);
+		}
+
+		private static IEnumerable<GameObject> Tree(GameObject go)
+		{
+			return go ? new[] { go }.Concat(go.transform.children.ToList().SelectMany(child => Tree(child.gameObject))) : Enumerable.Empty<GameObject>();
 		}
 
 		private static bool Live(Component c) { return c && c.gameObject && c.gameObject.activeInHierarchy; }

@@ -65,7 +65,7 @@ namespace SnsServices.Tests
 			return (sns.exception as SnsException)?.status;
 		}
 
-		private static void DeleteEntity(string table, string partitionKey, string rowKey)
+		internal static void DeleteEntity(string table, string partitionKey, string rowKey)
 		{
 			var rest = new StorageRESTUtilities(KeyPointLists.Storage.GetStorageAccountName(ServerIndex), KeyPointLists.Storage.GetStorageKey(ServerIndex),
 				"", KeyPointLists.Storage.GetTableEndPoint(ServerIndex), "", true);

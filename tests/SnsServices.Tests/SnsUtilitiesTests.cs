@@ -245,11 +245,18 @@ namespace SnsServices.Tests
 
 			var bad = NewId("bad") + ".txt";
 			PutBlob("gamedata/" + bad, "gutter");
-			SetBlobMd5("gamedata/" + bad, Convert.ToBase64String(new byte[16]));
-			updater.DownloadFileListInfo();
-			var badFile = updater.CurrentFileListInfo.Single(info => info.Name == bad);
-			Assert.Equal(SnsException.Status.DownloadException, StatusOf(() => updater.DownloadFile(badFile)));
-			Assert.False(File.Exists(Path.Combine(folder, bad)));
+			try
+			{
+				SetBlobMd5("gamedata/" + bad, Convert.ToBase64String(new byte[16]));
+				updater.DownloadFileListInfo();
+				var badFile = updater.CurrentFileListInfo.Single(info => info.Name == bad);
+				Assert.Equal(SnsException.Status.DownloadException, StatusOf(() => updater.DownloadFile(badFile)));
+				Assert.False(File.Exists(Path.Combine(folder, bad)));
+			}
+			finally
+			{
+				Send(new StorageBlobUtilities(ServerIndex).BuildDeleteBlobRequest("gamedata/" + bad));
+			}
 		}
 
 		private static void SetBlobMd5(string path, string md5)
