@@ -20,6 +20,11 @@ namespace SnsServices.Tests
 		private static GlobalScript Global { get { return Game.Global; } }
 		private int scenesBefore;
 
+		public SceneTests()
+		{
+			Assert.NotNull(Global);
+		}
+
 		private void Load(string scene)
 		{
 			EngineLoop.Reset();
@@ -55,6 +60,7 @@ namespace SnsServices.Tests
 		{
 			var stale = Path.Combine(SnsSuport.GetGamedataPath(), "stale.txt");
 			File.WriteAllText(stale, "old");
+			File.Delete(Path.Combine(SnsSuport.GetGamedataPath(), "stage1.json"));
 			Load("Updating");
 			var updating = GameObject.Find("Updating").GetComponent<Updating>();
 			Game.Frames(() => Reached("Title"));
