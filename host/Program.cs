@@ -102,8 +102,10 @@ public static class Program
 
             foreach (GameObject go in EngineLoop.AllObjects().Where(go => go.activeInHierarchy))
             {
-                Component label = (Component)go.GetComponent<Text>() ?? go.GetComponent<UILabel>();
-                string text = go.GetComponent<Text>() != null ? go.GetComponent<Text>().text : go.GetComponent<UILabel>()?.text;
+                Text uiText = go.GetComponent<Text>();
+                UILabel uiLabel = go.GetComponent<UILabel>();
+                Component label = (Component)uiText ?? uiLabel;
+                string text = uiText != null ? uiText.text : uiLabel?.text;
                 string before;
                 if (label == null || (texts.TryGetValue(label, out before) ? before == text : string.IsNullOrEmpty(text)))
                 {

@@ -38,11 +38,8 @@ namespace FenmeRa
 				canonicalizedString += "\n" + optPara;
 			}
 
-			using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(HashKey)))
-			{
-				var signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(canonicalizedString)));
-				return string.Format(CultureInfo.InvariantCulture, "{0} {1}", ApiRESTUtilities.ApiScheme, signature);
-			}
+			var signature = StorageRESTUtilities.CreateHmacSignature(canonicalizedString, Encoding.UTF8.GetBytes(HashKey));
+			return string.Format(CultureInfo.InvariantCulture, "{0} {1}", ApiRESTUtilities.ApiScheme, signature);
 		}
 
 		/// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace FenmeRa
 {
@@ -43,11 +41,8 @@ namespace FenmeRa
 				resourceLink,
 				dateInRfc1123Format.ToLowerInvariant());
 
-			using (var hmac = new HMACSHA256(Convert.FromBase64String(MasterKey)))
-			{
-				var signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(canonicalizedString)));
-				return Uri.EscapeDataString("type=master&ver=1.0&sig=" + signature);
-			}
+			var signature = StorageRESTUtilities.CreateHmacSignature(canonicalizedString, Convert.FromBase64String(MasterKey));
+			return Uri.EscapeDataString("type=master&ver=1.0&sig=" + signature);
 		}
 	}
 }

@@ -136,7 +136,7 @@ namespace FenmeRa
 		}
 
 		//署名
-		private string CreateHmacSignature(string unsignedString, byte[] key)
+		internal static string CreateHmacSignature(string unsignedString, byte[] key)
 		{
 			if (string.IsNullOrEmpty(unsignedString))
 			{

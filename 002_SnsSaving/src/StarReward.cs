@@ -28,10 +28,10 @@ public class StarReward
     }
 
     public Counter counter = new Counter();
+    private static readonly Dictionary<string, int> goals = GlobalScript.LoadResource<Dictionary<string, int>>("StarRewards.json");
 
     public void Check()
     {
-        var goals = GlobalScript.LoadResource<Dictionary<string, int>>("StarRewards.json");
         foreach (Reward reward in Enum.GetValues(typeof(Reward)))
         {
             int goal;

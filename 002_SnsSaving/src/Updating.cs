@@ -229,9 +229,9 @@ public class Updating : MonoBehaviour
 				{
 					yield return null;
 				}
-				if ( !success || updater.IsFailed || updater.ResultFlag )
+				success = success && updater.IsSuccess;
+				if ( !success || updater.ResultFlag )
 				{
-					success = success && updater.IsSuccess;
 					continue;
 				}
 				success = updater.DownloadFileStart( files[ i ] );

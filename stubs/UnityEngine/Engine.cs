@@ -22,10 +22,10 @@ namespace UnityEngine
 		public override bool Equals(object other) { return ReferenceEquals(this, other); }
 		public override int GetHashCode() { return base.GetHashCode(); }
 
+		/// <summary>Copies a GameObject with its children and components, the only kind the scripts copy.</summary>
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			var go = original as GameObject;
-			return go != null ? (T)(Object)go.Copy(null) : (T)original.Clone();
+			return (T)(Object)((GameObject)(Object)original).Copy(null);
 		}
 
 		internal Object Clone() { return (Object)MemberwiseClone(); }
@@ -264,7 +264,8 @@ namespace UnityEngine
 				action();
 			}
 			AwakeNew();
-			foreach (var behaviour in AllObjects().ToList().SelectMany(go => go.components.OfType<Behaviour>()).ToList())
+			var behaviours = AllObjects().SelectMany(go => go.components.OfType<Behaviour>()).ToList();
+			foreach (var behaviour in behaviours)
 			{
 				if (!Live(behaviour) || !behaviour.enabled) continue;
 				var mono = behaviour as MonoBehaviour;
@@ -274,7 +275,7 @@ namespace UnityEngine
 					mono.Call("Start");
 				}
 			}
-			foreach (var behaviour in AllObjects().ToList().SelectMany(go => go.components.OfType<Behaviour>()).ToList())
+			foreach (var behaviour in behaviours)
 			{
 				if (!Live(behaviour) || !behaviour.enabled) continue;
 				behaviour.FrameUpdate();
