@@ -22,10 +22,13 @@ public class StarReward
 
     public class Counter
     {
-        // Room for every Reward and for index 16, where GameResult keeps the coin total.
+        // Room for every Reward and for CoinCounter.
         public int[] count = new int[17];
         public bool[] flag = new bool[17];
     }
+
+    // GameResult keeps the coin total at this counter; its goal is "Coin" in StarRewards.json.
+    public const int CoinCounter = 16;
 
     public Counter counter = new Counter();
     private static readonly Dictionary<string, int> goals = GlobalScript.LoadResource<Dictionary<string, int>>("StarRewards.json");
@@ -34,11 +37,17 @@ public class StarReward
     {
         foreach (Reward reward in Enum.GetValues(typeof(Reward)))
         {
-            int goal;
-            if (goals.TryGetValue(reward.ToString(), out goal) && counter.count[(int)reward] >= goal)
-            {
-                counter.flag[(int)reward] = true;
-            }
+            Reach(reward.ToString(), (int)reward);
+        }
+        Reach("Coin", CoinCounter);
+    }
+
+    private void Reach(string name, int index)
+    {
+        int goal;
+        if (goals.TryGetValue(name, out goal) && counter.count[index] >= goal)
+        {
+            counter.flag[index] = true;
         }
     }
 }
