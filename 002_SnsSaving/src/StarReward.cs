@@ -23,8 +23,8 @@ public class StarReward
     public class Counter
     {
         // Room for every Reward and for CoinCounter.
-        public int[] count = new int[17];
-        public bool[] flag = new bool[17];
+        public int[] count = new int[CoinCounter + 1];
+        public bool[] flag = new bool[CoinCounter + 1];
     }
 
     // GameResult keeps the coin total at this counter; its goal is "Coin" in StarRewards.json.
