@@ -92,8 +92,8 @@ namespace FenmeRa
 
 			if (marker.Length != 0) 
 			{
-				// The marker is appended unescaped to the URL but signed as is.
-				finalRequestString += "&marker=" + marker;
+				// The marker is escaped in the URL and signed as is, the value the service decodes.
+				finalRequestString += "&marker=" + System.Uri.EscapeDataString(marker);
 				requestURIParameters.Add ("marker", marker);
 			}
 
@@ -201,11 +201,12 @@ namespace FenmeRa
 
 			//署名用ヘッダの生成
 			//https://msdn.microsoft.com/ja-jp/library/azure/dd179451.aspx
-			var authHeaderString = string.Format ("x-ms-blob-content-type:{2}\nx-ms-blob-type:{3}\nx-ms-date:{0}\nx-ms-version:{1}", 
+			var authHeaderString = string.Format ("x-ms-blob-content-type:{2}\nx-ms-blob-type:{3}\nx-ms-date:{0}{4}\nx-ms-version:{1}", 
 				requestDateTime,
 				StorageRESTUtilities.MSVersion,
 				contentType,
-				appPath);
+				appPath,
+				string.IsNullOrEmpty(leaseID) ? "" : "\nx-ms-lease-id:" + leaseID);
 
 			// The length is signed as decimal text and must equal the ContentLength sent, so the
 			// caller must write exactly contentLength bytes.
@@ -220,6 +221,10 @@ namespace FenmeRa
 			httpRequest.ContentLength = contentLength;
 			httpRequest.Headers.Add("x-ms-blob-type", appPath);
 			httpRequest.Headers.Add("x-ms-blob-content-type", contentType);
+			if (!string.IsNullOrEmpty(leaseID))
+			{
+				httpRequest.Headers.Add("x-ms-lease-id", leaseID);
+			}
 
 			return httpRequest;
 		}

@@ -123,9 +123,9 @@ namespace FenmeRa
 													string partitionKey,
 													string rowKey)
 		{
-			// Key values are placed between single quotes unchanged; the same text is both signed
+			// Key values are escaped and placed between single quotes; the same text is both signed
 			// and requested, so the two always agree.
-			var resource = string.Format(@"{0}(PartitionKey='{1}',RowKey='{2}')", tableName, partitionKey, rowKey);
+			var resource = string.Format(@"{0}(PartitionKey='{1}',RowKey='{2}')", tableName, System.Uri.EscapeDataString(partitionKey), System.Uri.EscapeDataString(rowKey));
 			var requestDateTime = System.DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture);
 			var authHeader = restUtilities.CreateAuthorizationHeader("GET", resource, requestDateTime);
 
@@ -172,9 +172,10 @@ namespace FenmeRa
 
 			// The body is written while the request is built, so the caller only needs to fetch
 			// the response; the request cannot be built again without sending a new body.
-			var requestStream = httpRequest.GetRequestStream();
-			requestStream.Write(bytes, 0, bytes.Length);
-			requestStream.Close();
+			using (var requestStream = httpRequest.GetRequestStream())
+			{
+				requestStream.Write(bytes, 0, bytes.Length);
+			}
 
 			return httpRequest;
 		}

@@ -21,9 +21,11 @@ namespace SnsServices.Tests
 			InsertEntity(table, new { PartitionKey = "p", RowKey = "1", Score = 100 });
 			InsertEntity(table, new { PartitionKey = "p", RowKey = "2", Score = 300 });
 			InsertEntity(table, new { PartitionKey = "p", RowKey = "3", Score = 200 });
+			InsertEntity(table, new { PartitionKey = "p q", RowKey = "é 100%", Score = 400 });
 
 			Assert.Contains(table, Send(tables.BuildQueryTablesRequest()).body);
 			Assert.Equal(300, (int)JObject.Parse(Send(tables.BuildGetEntityRequest(table, "p", "2")).body)["Score"]);
+			Assert.Equal(400, (int)JObject.Parse(Send(tables.BuildGetEntityRequest(table, "p q", "é 100%")).body)["Score"]);
 
 			var rows = (JArray)JObject.Parse(Send(tables.BuildGetEntityFilterRequest(table, "Score%20gt%20150", "1", "RowKey")).body)["value"];
 			Assert.Single(rows);
@@ -50,7 +52,9 @@ namespace SnsServices.Tests
 			var listed = Send(blobs.BuildListBlobRequest("gamedata", "", "snapshots,metadata")).body;
 			Assert.Contains("<Snapshot>", listed);
 			Assert.Contains("<owner>tests</owner>", listed);
-			Assert.DoesNotContain("<Name>" + name.Substring(9) + "</Name>", Send(blobs.BuildListBlobRequest("gamedata", name.Substring(9) + "~")).body);
+			var page = Send(blobs.BuildListBlobRequest("gamedata", name.Substring(9) + "+~"));
+			Assert.Equal(HttpStatusCode.OK, page.status);
+			Assert.DoesNotContain("<Name>" + name.Substring(9) + "</Name>", page.body);
 
 			Assert.Equal(HttpStatusCode.Accepted, Send(blobs.BuildDeleteBlobRequest(name, snapshot)).status);
 			Assert.Equal(HttpStatusCode.Accepted, Send(blobs.BuildDeleteBlobRequest(name)).status);
@@ -58,7 +62,10 @@ namespace SnsServices.Tests
 
 			var leased = "gamedata/" + NewId("lease") + ".txt";
 			PutBlob(leased, "leased");
-			Assert.Equal(HttpStatusCode.Created, Send(blobs.BuildLeaseBlobRequest(leased, Guid.NewGuid().ToString())).status);
+			var leaseId = Guid.NewGuid().ToString();
+			Assert.Equal(HttpStatusCode.Created, Send(blobs.BuildLeaseBlobRequest(leased, leaseId)).status);
+			PutBlob(leased, "written under the lease", leaseId);
+			Assert.Equal("written under the lease", Send(blobs.BuildGetBlobRequest(leased)).body);
 			Assert.Equal(HttpStatusCode.PreconditionFailed, Send(blobs.BuildDeleteBlobRequest(leased)).status);
 		}
 

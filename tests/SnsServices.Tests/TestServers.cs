@@ -48,10 +48,10 @@ namespace SnsServices.Tests
 			Assert.Equal(HttpStatusCode.Created, Send(tables.BuildInsertEntityRequest(table, JsonConvert.SerializeObject(entity))).status);
 		}
 
-		public static void PutBlob(string path, string text)
+		public static void PutBlob(string path, string text, string leaseID = "")
 		{
 			var bytes = Encoding.UTF8.GetBytes(text);
-			var request = new StorageBlobUtilities(ServerIndex).BuilPutBlobRequest(path, "text/plain", bytes.Length, "");
+			var request = new StorageBlobUtilities(ServerIndex).BuilPutBlobRequest(path, "text/plain", bytes.Length, leaseID);
 			using (var stream = request.GetRequestStream())
 			{
 				stream.Write(bytes, 0, bytes.Length);
