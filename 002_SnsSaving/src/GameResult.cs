@@ -400,6 +400,7 @@ public class GameResult : MonoBehaviour
                     case (int)ResultItems.TotalPinkPin:
                         // Skipped rows do not advance index, so the rows that are placed stay
                         // packed with no gaps.
+                        Destroy(obj);
                         continue;
                 }
                 obj.transform.parent = panelObject.transform;
@@ -515,42 +516,49 @@ public class GameResult : MonoBehaviour
                     case (int)ResultItems.StrikePoint:
                         if (values.strikePoints <= 0)
                         {
+                            Destroy(obj);
                             continue;
                         }
                         break;
                     case (int)ResultItems.SparePoint:
                         if (values.sparePoints <= 0)
                         {
+                            Destroy(obj);
                             continue;
                         }
                         break;
                     case (int)ResultItems.SplitPoint:
                         if (values.splitPoints <= 0)
                         {
+                            Destroy(obj);
                             continue;
                         }
                         break;
                     case (int)ResultItems.PinkPin:
                         if (values.pinkPins <= 0)
                         {
+                            Destroy(obj);
                             continue;
                         }
                         break;
                     case (int)ResultItems.BonusPinkPin:
                         if (values.bonusPinkPins == 0 || GlobalScript.Instance.matchInfo.playerNumber == 1)
                         {
+                            Destroy(obj);
                             continue;
                         }
                         break;
                     case (int)ResultItems.GoldPin:
                         if (values.goldPins <= 0)
                         {
+                            Destroy(obj);
                             continue;
                         }
                         break;
                     case (int)ResultItems.BonusGoldPin:
                         if (values.bonusGoldPins == 0 || GlobalScript.Instance.matchInfo.playerNumber == 1)
                         {
+                            Destroy(obj);
                             continue;
                         }
                         break;
@@ -1139,9 +1147,6 @@ public class GameResult : MonoBehaviour
         {
             case "Restart Button":
 
-                // retryFlag marks that the next "OK Button" click confirms a retry. "Cancel
-                // Button" clears it.
-                retryFlag = true;
                 if (GlobalScript.Instance.matchInfo.missionInfo == null)
                 {
                     gotoMatchFlag = true;
@@ -1170,6 +1175,9 @@ public class GameResult : MonoBehaviour
                         if (globalObjects && globalObjects.CurrentMesage == GlobalObjects.MessageType.Non)
                         {
                             globalObjects.ShowMessageBox(GlobalObjects.MessageType.ConfirmOKCancelMessage, GlobalScript.Instance.GetMessage("UsePinkPin"), false, gameObject);
+                            // retryFlag marks that the next "OK Button" click confirms a retry.
+                            // "Cancel Button" clears it.
+                            retryFlag = true;
                         }
                     }
                 }

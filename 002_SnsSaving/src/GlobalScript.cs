@@ -120,8 +120,7 @@ public class GlobalScript
     }
 
     /// <summary>
-    /// Keeps the personal record (the save document's form, plus the coins, which ReflectToLocal
-    /// leaves to the server) and the settings in PlayerPrefs.
+    /// Keeps the personal record (the save document's form) and the settings in PlayerPrefs.
     /// </summary>
     public void Save()
     {
@@ -139,6 +138,5 @@ public class GlobalScript
         }
         var saveData = JsonConvert.DeserializeObject<SnsSaveData>(PlayerPrefs.GetString("SaveData"));
         saveData.ReflectToLocal();
-        personalInfo.coin = saveData.Coin;
     }
 }

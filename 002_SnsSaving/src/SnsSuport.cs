@@ -212,7 +212,7 @@ public class SnsSuport
     {
         FinishFlag = false;
         exception = null;
-        if (loginUtilities != null)
+        if (loginUtilities == null)
         {
             loginUtilities = new LoginUtilities(ServerIndex, loginId);
         }

@@ -258,6 +258,9 @@ namespace SnsServices.Tests
 			Click("Restart Button");
 			Assert.Equal((GlobalObjects.MessageType.ConfirmOKMessage, Global.GetMessage("NotEnoughPinkPin")), (Box.CurrentMesage, Box.messageText));
 			Answer("OK Button");
+			Click("Ad Button");
+			Assert.Equal(Global.GetMessage("AdNotReady"), Box.messageText);
+			Answer("OK Button");
 			RunFor(2);
 			Assert.False(Reached("GameMatchLoader"));
 

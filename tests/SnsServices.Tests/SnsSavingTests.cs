@@ -83,6 +83,10 @@ namespace SnsServices.Tests
 		[Fact]
 		public void SnsSuportLogsInRegistersUsesTheUserAndSavesAsTheGameDoes()
 		{
+			var firstRun = new SnsSuport(ServerIndex);
+			Game.Run(firstRun.ServerLoginRegister(NewId("first")));
+			Assert.True(firstRun.FinishFlag);
+
 			var sns = Game.Global.snsSuport;
 			var loginId = NewId("game");
 			Game.Run(sns.ServerLogin(loginId));
@@ -194,8 +198,7 @@ namespace SnsServices.Tests
 			global.SelectionCharactorIndex = 0;
 			JsonConvert.DeserializeObject<SnsSaveData>(json).ReflectToLocal();
 
-			Assert.Equal((8, 900, 250, "1,2", "r"), (global.personalInfo.ticket, global.personalInfo.score, global.personalInfo.hiscore, global.personalInfo.clearedMissions, global.personalInfo.reward));
-			Assert.Equal(0, global.personalInfo.coin);
+			Assert.Equal((70, 8, 900, 250, "1,2", "r"), (global.personalInfo.coin, global.personalInfo.ticket, global.personalInfo.score, global.personalInfo.hiscore, global.personalInfo.clearedMissions, global.personalInfo.reward));
 			var gear = (GearsInfo)global.personalInfo.gearsList.Cast<object>().Single();
 			Assert.Equal(("Spin ball", true, 3), (gear.itemInfo.name, gear.inUse, gear.number));
 			Assert.Equal(("pl001", 120, 6.5f, true), (global.personalInfo.charactorsInfo[0].prefabName, global.personalInfo.charactorsInfo[0].power, global.personalInfo.charactorsInfo[0].ballMass, global.personalInfo.charactorsInfo[0].unlock));

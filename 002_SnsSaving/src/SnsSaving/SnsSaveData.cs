@@ -167,13 +167,13 @@ namespace SnsSaving
 		}
 		
 		/// <summary>
-		/// Coin is not copied back here, while ConvertLocalToServer does send it; id is cleared on
-		/// every call.
+		/// id is cleared on every call.
 		/// </summary>
 		public void ReflectToLocal()
 		{
 			this.id = string.Empty;
 			
+			GlobalScript.Instance.personalInfo.coin = this.Coin;
 			GlobalScript.Instance.personalInfo.ticket = this.Ticket;
 			GlobalScript.Instance.personalInfo.score = this.Score;
 			GlobalScript.Instance.personalInfo.hiscore = this.Hiscore;
