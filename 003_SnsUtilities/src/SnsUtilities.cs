@@ -163,7 +163,7 @@ namespace SnsUtilities {
 		public void Login ()
 		{
 			try {
-				var response = sqlUtilities.BuildGetLoginInfoRequest (LoginId).GetResponse();
+				using var response = sqlUtilities.BuildGetLoginInfoRequest (LoginId).GetResponse();
 				var jsonData = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				var exLoginInfo = JsonConvert.DeserializeObject<SqlUtilities.LoginInfoData>(jsonData);
 				UserId = exLoginInfo.LastId;
@@ -186,7 +186,7 @@ namespace SnsUtilities {
 		public void Register ()
 		{
 			try {
-				var response = (System.Net.HttpWebResponse)sqlUtilities.BuildInsertLoginInfoRequest (LoginId).GetResponse();
+				using var response = (System.Net.HttpWebResponse)sqlUtilities.BuildInsertLoginInfoRequest (LoginId).GetResponse();
 				// A non-201 reply throws here, but the general catch below rewraps it as
 				// NetworkException.
 				if (response.StatusCode != HttpStatusCode.Created) {
@@ -256,7 +256,7 @@ namespace SnsUtilities {
 
 		public void GetServerDate (){
 			try {
-				var response = apiUtilities.BuildBaseRequest ("GET", "Date", "datetimerequester", "").GetResponse();
+				using var response = apiUtilities.BuildBaseRequest ("GET", "Date", "datetimerequester", "").GetResponse();
 				var jsonData = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				serverDateTime = JsonConvert.DeserializeObject<DateTime> (jsonData);
 				// Normalised to UTC so it can be compared with maintenance windows, which are
@@ -531,9 +531,9 @@ namespace SnsUtilities {
 				var query = "(Disclosure%20eq%20true)";
 				if (targetDateTime != null) {
 					// The "O" round-trip format with the invariant culture keeps the timestamp
-					// text identical on every machine. The clause narrows the disclosed items to
-					// those modified at or after the given time.
-					query = query + "%20and%20(ModifiedDate%20ge%20'" + ((DateTime)targetDateTime).ToString("O", System.Globalization.CultureInfo.InvariantCulture) + "')";
+					// text identical on every machine; it is sent escaped as a datetime literal. The
+					// clause narrows the disclosed items to those modified at or after the given time.
+					query = query + "%20and%20(ModifiedDate%20ge%20datetime'" + Uri.EscapeDataString(((DateTime)targetDateTime).ToString("O", System.Globalization.CultureInfo.InvariantCulture)) + "')";
 				}
 
 				using (var response = tableUtilities.BuildGetEntityFilterRequest (BlobPath, query, "", "").GetResponse ()) {
@@ -769,7 +769,7 @@ namespace SnsUtilities {
 			}
 
 			try {
-				var response = ddbUtilities.BuildQueryDocsRequest (queryCmd).GetResponse ();
+				using var response = ddbUtilities.BuildQueryDocsRequest (queryCmd).GetResponse ();
 				var jsonResult = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				var exResult = JsonConvert.DeserializeObject<RecivieExistInfo> (jsonResult);
 
@@ -789,7 +789,7 @@ namespace SnsUtilities {
 			try {
 				// Requires resultRidDoc from a prior ExistSaveData or SetSaveData; with it empty,
 				// the request has no document to address.
-				var response = ddbUtilities.BuildGetDocRequest (resultRidDoc).GetResponse ();
+				using var response = ddbUtilities.BuildGetDocRequest (resultRidDoc).GetResponse ();
 				var jsonResult = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				resultSelearized = jsonResult;
 
@@ -814,7 +814,7 @@ namespace SnsUtilities {
 				} else {
 					req = ddbUtilities.BuildReplaceDocRequest (resultRidDoc, serealizedObject);
 				}
-				var response = req.GetResponse ();
+				using var response = req.GetResponse ();
 				var jsonResult = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				resultSelearized = jsonResult;
 				// After a create, keep the rid the server returned so the next save replaces this

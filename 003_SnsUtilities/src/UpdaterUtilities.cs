@@ -178,7 +178,7 @@ namespace SnsUtilities
 				//文字列で処理(日本語も対応)
 				UTF8Encoding encoding = new UTF8Encoding();
 				//リクエストの送信
-				HttpWebResponse response = (HttpWebResponse)blobUtilities.BuildGetBlobRequest(BlobPath + "/" + targetFile.Name, null).GetResponse();
+				using HttpWebResponse response = (HttpWebResponse)blobUtilities.BuildGetBlobRequest(BlobPath + "/" + targetFile.Name, null).GetResponse();
 				//ファイルハッシュ値取得
 				contentMd5 = response.GetResponseHeader("Content-MD5");
 				//メモリに読み込み　本当はAsyncとか使うといいんだろうけど面倒
@@ -229,7 +229,7 @@ namespace SnsUtilities
 			{
 				//ファイルとして保存する
 				string localPath = GetLocalFilePath(targetFile.Name);
-				FileStream outputStream = 
+				using FileStream outputStream = 
 					new FileStream(localPath, FileMode.Create);
 				outputStream.Write(writeStream.ToArray(), 0, (int)writeStream.Length);
 				outputStream.Close();
@@ -358,7 +358,7 @@ namespace SnsUtilities
 			try
 			{
 				//リストの取得
-				WebResponse response = blobUtilities.BuildListBlobRequest(BlobPath, "","").GetResponse();
+				using WebResponse response = blobUtilities.BuildListBlobRequest(BlobPath, "","").GetResponse();
 				document = new XmlDocument();
 				document.Load(response.GetResponseStream());
 				response.Close();

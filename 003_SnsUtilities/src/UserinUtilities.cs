@@ -263,7 +263,8 @@ namespace SnsUtilities
 		{
 			try
 			{
-				string respons = new StreamReader(sqlUtilities.BuildGetUserInfoRequest(CommonId, UserId).GetResponse().GetResponseStream()).ReadToEnd();
+				using WebResponse response = sqlUtilities.BuildGetUserInfoRequest(CommonId, UserId).GetResponse();
+				string respons = new StreamReader(response.GetResponseStream()).ReadToEnd();
 				userInfoData = JsonConvert.DeserializeObject<SqlUtilities.UserInfoData>(respons);
 			}
 			catch (WebException e)
@@ -287,7 +288,7 @@ namespace SnsUtilities
 		{
 			try
 			{
-				HttpWebResponse response = sqlUtilities.BuildInsertUserInfoRequest(CommonId, UserId, "nick").GetResponse() as HttpWebResponse;
+				using HttpWebResponse response = sqlUtilities.BuildInsertUserInfoRequest(CommonId, UserId, "nick").GetResponse() as HttpWebResponse;
 				if (response.StatusCode != HttpStatusCode.Created)
 				{
 					throw new SnsException(SnsException.Status.NetworkException);
@@ -316,7 +317,7 @@ namespace SnsUtilities
 		{
 			try
 			{
-				HttpWebResponse response = sqlUtilities.
+				using HttpWebResponse response = sqlUtilities.
 					BuildUpdateUserMoneyRequest(CommonId, UserId, money, addMoney, purpose).GetResponse() as HttpWebResponse;
 				if (response.StatusCode != HttpStatusCode.OK)
 				{
@@ -335,7 +336,7 @@ namespace SnsUtilities
 		{
 			try
 			{
-				HttpWebResponse response = sqlUtilities.
+				using HttpWebResponse response = sqlUtilities.
 					BuildUpdateUserPolicyRequest(CommonId, UserId, policy).GetResponse() as HttpWebResponse;
 				if (response.StatusCode != HttpStatusCode.OK)
 				{
@@ -354,7 +355,7 @@ namespace SnsUtilities
 		{
 			try
 			{
-				HttpWebResponse response = sqlUtilities.
+				using HttpWebResponse response = sqlUtilities.
 					BuildGetUserLastRequest(CommonId, UserId).GetResponse() as HttpWebResponse;
 				if (response.StatusCode != HttpStatusCode.OK)
 				{

@@ -120,9 +120,11 @@ namespace SnsServices.Tests
 			var newer = NewId("news");
 			var hidden = NewId("news");
 			var newerDate = DateTime.UtcNow.AddDays(1);
-			InsertEntity("News", new { PartitionKey = "News", RowKey = older, Id = older, ModifiedDate = newerDate.AddHours(-2).ToString("O"), Disclosure = true, Subject = "older" });
-			InsertEntity("News", new { PartitionKey = "News", RowKey = newer, Id = newer, ModifiedDate = newerDate.ToString("O"), Disclosure = true, Subject = "newer" });
-			InsertEntity("News", new { PartitionKey = "News", RowKey = hidden, Id = hidden, ModifiedDate = newerDate.ToString("O"), Disclosure = false, Subject = "hidden" });
+			void News(string id, string modified, bool disclosure) => InsertEntity("News", new Dictionary<string, object> { { "PartitionKey", "News" }, { "RowKey", id }, { "Id", id },
+				{ "ModifiedDate", modified }, { "ModifiedDate@odata.type", "Edm.DateTime" }, { "Disclosure", disclosure }, { "Subject", id } });
+			News(older, new DateTimeOffset(newerDate.AddHours(-2)).ToOffset(TimeSpan.FromHours(9)).ToString("O"), true);
+			News(newer, newerDate.ToString("O"), true);
+			News(hidden, newerDate.ToString("O"), false);
 
 			var commonId = NewId("common");
 			var news = new NewsUtilities(ServerIndex, commonId);
@@ -132,7 +134,7 @@ namespace SnsServices.Tests
 			Assert.True(ids.IndexOf(newer) < ids.IndexOf(older) && ids.IndexOf(newer) >= 0);
 			Assert.DoesNotContain(hidden, ids);
 			Assert.Equal(news.latestNews.OrderByDescending(item => item.ModifiedDate).Select(item => item.Id), ids);
-			news.GetLatest(newerDate.AddHours(-1));
+			news.GetLatest(newerDate.AddHours(-1).ToLocalTime());
 			Assert.Contains(newer, news.latestNews.Select(item => item.Id));
 			Assert.DoesNotContain(older, news.latestNews.Select(item => item.Id));
 
