@@ -1,6 +1,6 @@
 // Stand-in for the game's API server (LoginInfo, UserInfo, UserMoney, Policy, UserLast, Date).
 // No package does this, so it is a plain server of our own on 127.0.0.1: it checks the
-// signature made with the hash key of server 0 in 001_FenmeRa/KeyPointLists.json, keeps what it
+// signature made with the hash key of server 0 in FenmeRa/KeyPointLists.json, keeps what it
 // is sent in memory and answers from it.
 // Usage: node api-server.js PORT
 const http = require("http");
@@ -8,7 +8,7 @@ const crypto = require("crypto");
 const path = require("path");
 const fs = require("fs");
 
-const settings = JSON.parse(fs.readFileSync(path.join(__dirname, "..", "001_FenmeRa", "KeyPointLists.json"), "utf8"));
+const settings = JSON.parse(fs.readFileSync(path.join(__dirname, "..", "FenmeRa", "KeyPointLists.json"), "utf8"));
 const hashKey = settings.Servers[0].ApiHashKey;
 const port = parseInt(process.argv[2] || "10080", 10);
 

@@ -1,5 +1,5 @@
 // Puts the stand-in servers into their starting state: the DocumentDB database and collection of
-// server 0 in 001_FenmeRa/KeyPointLists.json, and, unless "--empty" is given, the default state
+// server 0 in FenmeRa/KeyPointLists.json, and, unless "--empty" is given, the default state
 // for the example: a Version row in partition Public, a Maintenance window that has ended, one
 // disclosed News item, the NewsReadFlag table and two files in the blob container gamedata.
 const http = require("http");
@@ -7,7 +7,7 @@ const crypto = require("crypto");
 const path = require("path");
 const fs = require("fs");
 
-const server = JSON.parse(fs.readFileSync(path.join(__dirname, "..", "001_FenmeRa", "KeyPointLists.json"), "utf8")).Servers[0];
+const server = JSON.parse(fs.readFileSync(path.join(__dirname, "..", "FenmeRa", "KeyPointLists.json"), "utf8")).Servers[0];
 const account = server.StorageAccountName;
 const key = Buffer.from(server.StorageKey, "base64");
 
