@@ -412,7 +412,7 @@ public class GameResult : MonoBehaviour
                     // The separator always takes slot 8, so the rows after it start at slot 9
                     // whatever was skipped above. Together with the 29-unit separatorOffset, this
                     // keeps the totals block at a fixed height.
-                    index = 8;
+                    index = (int)ResultItems.Separator;
                     obj.name = "Point Item " + index;
                     foreach (Transform tr in obj.transform)
                     {
@@ -571,7 +571,7 @@ public class GameResult : MonoBehaviour
                 {
                     // The same slot-8 rule as the mission layout applies, so the totals sit at the
                     // same height in both modes.
-                    index = 8;
+                    index = (int)ResultItems.Separator;
                     obj.name = "Point Item " + index;
                     foreach (Transform tr in obj.transform)
                     {
@@ -727,7 +727,7 @@ public class GameResult : MonoBehaviour
 
 
         // Apply
-        GlobalScript.Instance.starReward.counter.count[16] = GlobalScript.Instance.personalInfo.coin;
+        GlobalScript.Instance.starReward.counter.count[StarReward.CoinCounter] = GlobalScript.Instance.personalInfo.coin;
         GlobalScript.Instance.starReward.Check();
 
         string ga_gamemode = "unknown";

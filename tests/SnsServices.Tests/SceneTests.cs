@@ -201,7 +201,7 @@ namespace SnsServices.Tests
 			RunFor(25);
 			Assert.Equal(("1200", "+0", "22", "5000"), (Total(9), Total(9, "AddLabel"), Total(10), Total(11)));
 			Assert.Equal(PlayerScript.AnimationState.Reaction, GameObject.Find("/Transfer Objects/Players/Player0").GetComponent<PlayerScript>().animationState);
-			Assert.Equal((5000, false), (Global.starReward.counter.count[16], Global.starReward.counter.flag[16]));
+			Assert.Equal((5000, false), (Global.starReward.counter.count[StarReward.CoinCounter], Global.starReward.counter.flag[StarReward.CoinCounter]));
 			Assert.Equal("result/single//180", GoogleAnalytics.Client.hits.Last());
 			Assert.True(Child(result, "Effect").activeSelf);
 
@@ -228,7 +228,7 @@ namespace SnsServices.Tests
 			Assert.Equal(("300", "5300"), (Total(0), Total(9)));
 			Assert.Equal("Strike out", Child(GameObject.Find("/GameResult/Total"), "Label").GetComponent<UILabel>().text);
 			Assert.Equal("result/mission/cleared/300", GoogleAnalytics.Client.hits.Last());
-			Assert.Equal((5300, true), (Global.starReward.counter.count[16], Global.starReward.counter.flag[16]));
+			Assert.Equal((5300, true), (Global.starReward.counter.count[StarReward.CoinCounter], Global.starReward.counter.flag[StarReward.CoinCounter]));
 		}
 
 		private static void Click(string button)
