@@ -261,7 +261,7 @@ namespace FenmeRa
 
 			//https://msdn.microsoft.com/ja-jp/library/azure/dd179428.aspx
 			//https://msdn.microsoft.com/en-us/library/azure/dd179428.aspx
-			var httpRequest = (HttpWebRequest)WebRequest.Create(restUtilities.BlobEndPoint + @resourceName);
+			var httpRequest = (HttpWebRequest)WebRequest.Create(restUtilities.BlobEndPoint + resourceName);
 			httpRequest.Method = httpMethod;
 			httpRequest.Headers["x-ms-blob-content-type"] = contentType;
 			httpRequest.Headers["x-ms-blob-type"] = appPath;

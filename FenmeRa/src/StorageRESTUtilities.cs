@@ -130,9 +130,7 @@ namespace FenmeRa
 			//生成した文字列を署名します
 			var signature = CreateHmacSignature(canonicalizedString, Convert.FromBase64String(StorageKey));
 			// The result looks like "SharedKey acct:<base64 HMAC>".
-			var authHeader = string.Format(CultureInfo.InvariantCulture, "{0} {1}:{2}", StorageRESTUtilities.StorageScheme, StorageAccountName, signature);
-
-			return authHeader;
+			return string.Format(CultureInfo.InvariantCulture, "{0} {1}:{2}", StorageRESTUtilities.StorageScheme, StorageAccountName, signature);
 		}
 
 		//署名

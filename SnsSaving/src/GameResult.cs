@@ -1014,7 +1014,7 @@ public class GameResult : MonoBehaviour
             // each frame removes a third of the starting total times the frame time. For example,
             // 300 points at 0.016 s per frame gives 300 / 3 × 0.016 = 1.6, which is cut to 1 point
             // per frame.
-            addPoints = (int)((float)originalValues.totalPoints / 3.0f * Time.deltaTime);
+            addPoints = (int)(originalValues.totalPoints / 3.0f * Time.deltaTime);
             // The integer cast gives 0 for small totals or short frames, so at least 1 is taken
             // each frame and the count-down always ends.
             addPoints = Mathf.Max(1, addPoints);
@@ -1026,13 +1026,13 @@ public class GameResult : MonoBehaviour
 
             if (values.totalPoints <= 0)
             {
-                addPoints = (int)((float)originalValues.totalPinkPins / 3.0f * Time.deltaTime);
+                addPoints = (int)(originalValues.totalPinkPins / 3.0f * Time.deltaTime);
                 addPoints = Mathf.Max(1, addPoints);
                 values.totalPinkPins -= addPoints;
                 values.totalPinkPins = Mathf.Max(0, values.totalPinkPins);
                 if (values.totalPinkPins <= 0)
                 {
-                    addPoints = (int)((float)originalValues.totalCoin / 3.0f * Time.deltaTime);
+                    addPoints = (int)(originalValues.totalCoin / 3.0f * Time.deltaTime);
                     addPoints = Mathf.Max(1, addPoints);
                     values.totalCoin -= addPoints;
                     values.totalCoin = Mathf.Max(0, values.totalCoin);

@@ -32,8 +32,7 @@ public class GlobalCommon : MonoBehaviour {
     // screen.
     GameObject go = GameObject.Find("GlobalCommonUI");
     if(go){
-      GlobalCommon gc = go.GetComponent<GlobalCommon>();
-      return gc;
+      return go.GetComponent<GlobalCommon>();
     }
     return null;
   }

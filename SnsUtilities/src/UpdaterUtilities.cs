@@ -175,8 +175,6 @@ namespace SnsUtilities
 			MemoryStream writeStream;
 			try
 			{
-				//文字列で処理(日本語も対応)
-				UTF8Encoding encoding = new UTF8Encoding();
 				//リクエストの送信
 				using HttpWebResponse response = (HttpWebResponse)blobUtilities.BuildGetBlobRequest(BlobPath + "/" + targetFile.Name, null).GetResponse();
 				//ファイルハッシュ値取得
@@ -193,7 +191,7 @@ namespace SnsUtilities
 						break;
 					}
 					writeStream.Write(readBytes, 0, rlen);
-					progressValue = (float)writeStream.Length / (float)response.ContentLength;
+					progressValue = (float)writeStream.Length / response.ContentLength;
 				}
 				progressValue = 1.0f;
 			}
