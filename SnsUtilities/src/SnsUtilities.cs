@@ -215,7 +215,7 @@ namespace SnsUtilities {
 	/// Reads server time, maintenance windows and the latest released version for one server index.
 	/// </summary>
 	public class MaintenanceUtilities {
-		private const string BlobPath = "Maintenance";
+		private const string TableName = "Maintenance";
 		private readonly int ServerIndex;
 		private readonly StorageTableUtilities tableUtilities;
 		private readonly ApiUtilities apiUtilities;
@@ -272,7 +272,7 @@ namespace SnsUtilities {
 			string jsonResult;
 			try {
 				var query = "";
-				using (var response = tableUtilities.BuildGetEntityFilterRequest (BlobPath, query, "", "").GetResponse ()) {
+				using (var response = tableUtilities.BuildGetEntityFilterRequest (TableName, query, "", "").GetResponse ()) {
 					jsonResult = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				}
 			} catch (Exception ex) {
@@ -453,8 +453,8 @@ namespace SnsUtilities {
 	/// Reads disclosed news and records, per CommonId, which items have been read.
 	/// </summary>
 	public class NewsUtilities {
-		private const string BlobPath = "News";
-		private const string BlobReadedPath = "NewsReadFlag";
+		private const string TableName = "News";
+		private const string ReadFlagTableName = "NewsReadFlag";
 		private readonly int ServerIndex;
 		private readonly StorageTableUtilities tableUtilities;
 
@@ -536,7 +536,7 @@ namespace SnsUtilities {
 					query = query + "%20and%20(ModifiedDate%20ge%20datetime'" + Uri.EscapeDataString(((DateTime)targetDateTime).ToString("O", System.Globalization.CultureInfo.InvariantCulture)) + "')";
 				}
 
-				using (var response = tableUtilities.BuildGetEntityFilterRequest (BlobPath, query, "", "").GetResponse ()) {
+				using (var response = tableUtilities.BuildGetEntityFilterRequest (TableName, query, "", "").GetResponse ()) {
 					jsonResult = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				}
 			} catch (Exception ex) {
@@ -568,7 +568,7 @@ namespace SnsUtilities {
 				// A null CommonId becomes an empty quoted literal ''. Quotes are doubled as in the
 				// version filter.
 				var query = "'" + (CommonId ?? "").Replace("'", "''") + "'";
-				using (var response = tableUtilities.BuildGetEntityFilterRequest (BlobReadedPath, "PartitionKey%20eq%20" + query, "", "").GetResponse ()) {
+				using (var response = tableUtilities.BuildGetEntityFilterRequest (ReadFlagTableName, "PartitionKey%20eq%20" + query, "", "").GetResponse ()) {
 					jsonResult = new StreamReader (response.GetResponseStream ()).ReadToEnd ();
 				}
 			} catch (Exception ex) {
@@ -614,7 +614,7 @@ namespace SnsUtilities {
 
 				// Only 201 Created counts as stored. Any other status, or a thrown error, surfaces
 				// as UploadException.
-				using (var response = (System.Net.HttpWebResponse)tableUtilities.BuildInsertEntityRequest (BlobReadedPath, jsonData).GetResponse ()) {
+				using (var response = (System.Net.HttpWebResponse)tableUtilities.BuildInsertEntityRequest (ReadFlagTableName, jsonData).GetResponse ()) {
 					if (response.StatusCode != System.Net.HttpStatusCode.Created) {
 						throw new SnsException (SnsException.Status.UploadException, response.StatusDescription);
 					}
