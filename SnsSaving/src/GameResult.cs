@@ -11,9 +11,9 @@ public class GameResult : MonoBehaviour
     private UILabel[] itemsAddLabel = new UILabel[(int)ResultItems.Max];
     private UILabel[] itemsPointLabel = new UILabel[(int)ResultItems.Max];
     private UILabel[] itemsRewardLabel = new UILabel[(int)ResultItems.Max];
-    private bool reationFlag;
+    private bool reactionFlag;
     private bool cameraAnimationFlag;
-    private float reationWait = 0.0f;
+    private float reactionWait = 0.0f;
     private EffectUI effectUI;
     private bool gotoMatchFlag;
     private bool gotoHomeFlag;
@@ -1050,9 +1050,9 @@ public class GameResult : MonoBehaviour
             cameraAnimationFlag = true;
         }
 
-        reationWait += Time.deltaTime;
+        reactionWait += Time.deltaTime;
         // The win or lose reactions start once, 0.7 s after load.
-        if (!reationFlag && reationWait >= 0.7f)
+        if (!reactionFlag && reactionWait >= 0.7f)
         {
             bool player0WinFlag = false;
             bool player1WinFlag = false;
@@ -1122,7 +1122,7 @@ public class GameResult : MonoBehaviour
                 }
             }
 
-            reationFlag = true;
+            reactionFlag = true;
         }
     }
 

@@ -161,9 +161,9 @@ public class Updating : MonoBehaviour
 			bool needVersionUp = false;
 			try
 			{
-				string[] currnetVersions = GlobalScript.Instance.GetVersioning().Split( '.' );
-				string[] serers = GlobalScript.Instance.snsSuport.CurrentVersion.Versioning.Split( '.' );
-				if ( currnetVersions[ 0 ] != serers[ 0 ] || currnetVersions[ 1 ] != serers[ 1 ] || currnetVersions[ 2 ] != serers[ 2 ] )
+				string[] currentVersions = GlobalScript.Instance.GetVersioning().Split( '.' );
+				string[] serverVersions = GlobalScript.Instance.snsSuport.CurrentVersion.Versioning.Split( '.' );
+				if ( currentVersions[ 0 ] != serverVersions[ 0 ] || currentVersions[ 1 ] != serverVersions[ 1 ] || currentVersions[ 2 ] != serverVersions[ 2 ] )
 				{
 					needVersionUp = true;
 				}

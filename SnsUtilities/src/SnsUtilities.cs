@@ -351,12 +351,12 @@ namespace SnsUtilities {
 					throw new SnsException (SnsException.Status.EmptyException);
 				}
 
-				// Newest first: the comparer returns 1 when mca2 is later, so dates 2020-01-01 and
+				// Newest first: the comparer returns 1 when version2 is later, so dates 2020-01-01 and
 				// 2021-06-01 sort as 2021-06-01, 2020-01-01 and element 0 is the latest release.
-				exVersionInfo.Value.Sort(delegate(VersionInfo mca1, VersionInfo mca2) {
-					if( (mca2.ReleaseDate.Ticks - mca1.ReleaseDate.Ticks) == 0 ) {
+				exVersionInfo.Value.Sort(delegate(VersionInfo version1, VersionInfo version2) {
+					if( (version2.ReleaseDate.Ticks - version1.ReleaseDate.Ticks) == 0 ) {
 						return 0;
-					} else if( (mca2.ReleaseDate.Ticks - mca1.ReleaseDate.Ticks) > 0 ) {
+					} else if( (version2.ReleaseDate.Ticks - version1.ReleaseDate.Ticks) > 0 ) {
 						return 1;
 					}
 					return -1;
@@ -547,10 +547,10 @@ namespace SnsUtilities {
 				RecivieNewsInfo exNews = JsonConvert.DeserializeObject<RecivieNewsInfo> (jsonResult);
 				// Sorted by ModifiedDate, newest first, with the same descending comparer as the
 				// version list.
-				exNews.Value.Sort(delegate(NewsInfo mca1, NewsInfo mca2) {
-					if( (mca2.ModifiedDate.Ticks - mca1.ModifiedDate.Ticks) == 0 ) {
+				exNews.Value.Sort(delegate(NewsInfo news1, NewsInfo news2) {
+					if( (news2.ModifiedDate.Ticks - news1.ModifiedDate.Ticks) == 0 ) {
 						return 0;
-					} else if( (mca2.ModifiedDate.Ticks - mca1.ModifiedDate.Ticks) > 0 ) {
+					} else if( (news2.ModifiedDate.Ticks - news1.ModifiedDate.Ticks) > 0 ) {
 						return 1;
 					}
 					return -1;
