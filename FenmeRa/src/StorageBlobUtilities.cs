@@ -174,7 +174,6 @@ namespace FenmeRa
 			return httpRequest;
 		}
 
-		//Second Step : Put Blob operation
 		//https://msdn.microsoft.com/ja-jp/library/azure/dd179451.aspx
 
 		/// <summary>

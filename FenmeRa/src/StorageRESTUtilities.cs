@@ -58,7 +58,7 @@ namespace FenmeRa
 			//https://msdn.microsoft.com/en-us/library/azure/dd179428.aspx
 			//https://msdn.microsoft.com/ja-jp/library/azure/dd179447.aspx
 
-			//[].テーブルストアとそれ以外
+			//テーブルストアとそれ以外
 			if (IsTableStorage) 
 			{
 				// Only POST and PUT sign "application/json"; any other method signs an empty
